@@ -37,6 +37,7 @@ namespace RenveVex
                 // known length; the file name holds a space to exercise quoting.
                 Engine.Run("ffmpeg", "-v error -y -f lavfi -i testsrc2=size=320x180:rate=50 -t 1.2 -c:v mpeg4 " + Engine.Q(vid), c, false);
                 string webp = Path.Combine(dir, "webp", "움직임.webp");
+                Check(WebpCodec.Inspect(webp).Animated && !WebpCodec.Inspect(Path.Combine(dir, "webp", "투명 사진.webp")).Animated, "WebP animation flag");
                 string out2 = Path.Combine(dir, "webp-out"); Directory.CreateDirectory(out2);
                 Result wg = Engine.Video(webp, 0, 0, 160, 50, out2, c, s => { }, 9000000L);
                 // Start and length of zero mean the whole clip, so the GIF must last the full 1.2
@@ -124,6 +125,12 @@ namespace RenveVex
                         }
                     }
                 }
+                // The preview dialog plays between two fitted photos and owns them: closing it
+                // disposes both, so their Width can no longer be read.
+                Bitmap pa = Engine.FitPhoto(arr[0].Path, 160, 0), pb = Engine.FitPhoto(arr[1].Path, 160, pa.Height);
+                using (TransitionPreview tp = new TransitionPreview(pa, pb, new TransitionOptions { Effect = 8, Seconds = .4, Loop = true })) { tp.Show(); Thread.Sleep(1200); Application.DoEvents(); }
+                rejected = false; try { int gone = pb.Width; } catch (ArgumentException) { rejected = true; }
+                Check(rejected, "effect preview owns its photos");
                 List<Photo> effects = new List<Photo> { new Photo { Path = arr[0].Path, Seconds = .2M }, new Photo { Path = arr[1].Path, Seconds = .3M } };
                 // Effect 8 is also run here, though the pixel checks only cover 1 to 7.
                 for (int e = 1; e <= 8; e++)
