@@ -63,7 +63,8 @@ namespace RenveVex
 
         /// <summary>
         /// A new bitmap of the photo. Height 0 keeps the photo's aspect at that width; otherwise the
-        /// photo is fitted, centred, into width x height and the rest stays transparent.
+        /// photo is fitted, centred, into width x height. The canvas is white: a transparent GIF
+        /// pixel would show the previous frame through it.
         /// </summary>
         public static Bitmap FitPhoto(string path, int width, int height)
         {
@@ -74,7 +75,7 @@ namespace RenveVex
                 double scale = Math.Min((double)width / source.Width, (double)h / source.Height);
                 int w = (int)Math.Round(source.Width * scale), sh = (int)Math.Round(source.Height * scale);
                 fitted = new Bitmap(width, h, PixelFormat.Format32bppArgb);
-                using (var g = Graphics.FromImage(fitted)) { g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic; g.DrawImage(source, (width - w) / 2, (h - sh) / 2, w, sh); }
+                using (var g = Graphics.FromImage(fitted)) { g.Clear(Color.White); g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic; g.DrawImage(source, (width - w) / 2, (h - sh) / 2, w, sh); }
             };
             if (Path.GetExtension(path).ToLowerInvariant() == ".webp") WebpCodec.Decode(path, (frame, end) => { if (fitted == null) fit(frame); });
             else using (var stream = File.OpenRead(path)) using (var source = Image.FromStream(stream)) fit(source);
@@ -150,7 +151,10 @@ namespace RenveVex
                     update(label + " · " + (t + 1) + "번째 시도 · 너비 " + w + (fps > 0 ? " · " + f + "fps" : "") + " · " + colours + "색");
                     string filter = (fps > 0 ? "fps=" + f + "," : "") + "scale=" + w + ":-1:flags=lanczos,split[a][b];[a]palettegen=max_colors=" + colours + "[p];[b][p]paletteuse=dither=bayer:bayer_scale=4:diff_mode=rectangle";
                     Run("ffmpeg", "-v error -y " + input + " -vf \"" + filter + "\" " + output + " -loop 0 " + Q(candidate), token, false);
-                    if (new FileInfo(candidate).Length <= cap)
+                    long size = new FileInfo(candidate).Length;
+                    // ffmpeg writes an empty file when the range holds no frames, as with a start past the end.
+                    if (size == 0) throw new Exception("선택한 구간에 프레임이 없습니다. 시작 시간과 길이를 확인해 주세요.");
+                    if (size <= cap)
                     {
                         string result = Path.Combine(work, "result.gif");
                         File.Delete(result); File.Move(candidate, result);

@@ -104,6 +104,9 @@ namespace RenveVex
                 // leave no candidate.gif behind.
                 rejected = false; try { Engine.Video(vid, 0, .2, 160, 20, imp, c, s => { }, 10L); } catch { rejected = true; }
                 Check(rejected && !File.Exists(Path.Combine(imp, "candidate.gif")), "all failed candidates deleted");
+                // A start past the clip's end leaves no frames; that must throw, not give an empty GIF.
+                rejected = false; try { Engine.Video(vid, 5, 0, 160, 20, imp, c, s => { }, 9000000L); } catch { rejected = true; }
+                Check(rejected, "empty range refused");
                 // The token is cancelled before the call, so Duration must throw
                 // OperationCanceledException rather than run.
                 CancellationTokenSource ts = new CancellationTokenSource(); ts.Cancel(); rejected = false; try { Engine.Duration(vid, ts.Token); } catch (OperationCanceledException) { rejected = true; } Check(rejected, "cancellation respected"); ts.Dispose();
