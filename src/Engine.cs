@@ -94,8 +94,7 @@ namespace RenveVex
                 update("사진 " + photos.Count + "장을 맞추는 중...");
                 foreach (var photo in photos) { token.ThrowIfCancellationRequested(); frames.Add(FitPhoto(photo.Path, width, frames.Count == 0 ? 0 : frames[0].Height)); }
                 var list = new StringBuilder("ffconcat version 1.0\n"); int n = 0; double last = 0; var random = new Random();
-                // framerate 100 gives the list centisecond timestamps, the GIF's own unit.
-                Action<Bitmap, double> add = (frame, seconds) => { string name = "frame" + (n++).ToString("00000") + ".png"; frame.Save(Path.Combine(work, name), ImageFormat.Png); list.Append("file " + name + "\noption framerate 100\nduration " + seconds.ToString(Invariant) + "\n"); last = seconds; };
+                Action<Bitmap, double> add = (frame, seconds) => { Listed(list, work, "frame" + (n++).ToString("00000") + ".png", frame, seconds); last = seconds; };
                 bool transitions = options != null && options.Effect != 0 && frames.Count > 1;
                 int steps = transitions ? Math.Max(1, (int)Math.Round(options.Seconds * fps)) : 0;
                 for (int i = 0; i < frames.Count; i++)
@@ -124,7 +123,7 @@ namespace RenveVex
             {
                 update(name + " · WebP 프레임을 푸는 중...");
                 var list = new StringBuilder("ffconcat version 1.0\n"); int n = 0, previous = 0; string lastFile = null;
-                WebpCodec.Decode(path, (frame, end) => { token.ThrowIfCancellationRequested(); lastFile = "webp" + (n++).ToString("00000") + ".png"; frame.Save(Path.Combine(work, lastFile), ImageFormat.Png); list.Append("file " + lastFile + "\noption framerate 100\nduration " + ((end - previous) / 1000.0).ToString(Invariant) + "\n"); previous = end; });
+                WebpCodec.Decode(path, (frame, end) => { token.ThrowIfCancellationRequested(); lastFile = "webp" + (n++).ToString("00000") + ".png"; Listed(list, work, lastFile, frame, (end - previous) / 1000.0); previous = end; });
                 // The last frame is listed once more so the stream reaches the animation's end.
                 list.Append("file " + lastFile + "\noption framerate 100\n");
                 if (length <= 0) length = Math.Max(.01, previous / 1000.0 - start);
@@ -133,6 +132,14 @@ namespace RenveVex
             string trim = (start > 0 ? "-ss " + start.ToString(Invariant) + " " : "") + (length > 0 ? "-t " + length.ToString(Invariant) + " " : "");
             // A video seeks on input; a WebP still can span the start, so its list is trimmed after decoding.
             return Shrink(webp ? input + " " + trim : trim + input, "-an", width, fps, work, token, update, cap, name);
+        }
+
+        // Saves a frame as a PNG in work and lists it for ffmpeg's concat input. framerate 100 gives
+        // the list centisecond timestamps, the GIF's own unit.
+        static void Listed(StringBuilder list, string work, string name, Bitmap frame, double seconds)
+        {
+            frame.Save(Path.Combine(work, name), ImageFormat.Png);
+            list.Append("file " + name + "\noption framerate 100\nduration " + seconds.ToString(Invariant) + "\n");
         }
 
         /// <summary>
