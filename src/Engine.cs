@@ -127,7 +127,8 @@ namespace RenveVex
                 // The last frame is listed once more so the stream reaches the animation's end.
                 list.Append("file " + lastFile + "\noption framerate 100\n");
                 if (length <= 0) length = Math.Max(.01, previous / 1000.0 - start);
-                input = "-f concat -safe 0 -i " + Q(Path.Combine(work, "webp.txt")); File.WriteAllText(Path.Combine(work, "webp.txt"), list.ToString());
+                string listPath = Path.Combine(work, "webp.txt"); File.WriteAllText(listPath, list.ToString());
+                input = "-f concat -safe 0 -i " + Q(listPath);
             }
             string trim = (start > 0 ? "-ss " + start.ToString(Invariant) + " " : "") + (length > 0 ? "-t " + length.ToString(Invariant) + " " : "");
             // A video seeks on input; a WebP still can span the start, so its list is trimmed after decoding.
@@ -179,8 +180,10 @@ namespace RenveVex
             if (!File.Exists(path)) throw new FileNotFoundException("GIF 파일이 없습니다.", path);
             long size = new FileInfo(path).Length;
             if (size > cap) throw new Exception("GIF가 " + cap.ToString("N0") + " 바이트를 넘습니다: " + size.ToString("N0") + " 바이트");
-            var head = new byte[6];
-            using (var s = File.OpenRead(path)) if (s.Read(head, 0, 6) != 6 || !(Encoding.ASCII.GetString(head) == "GIF87a" || Encoding.ASCII.GetString(head) == "GIF89a")) throw new Exception("GIF 파일이 아닙니다: " + Path.GetFileName(path));
+            var head = new byte[6]; int read;
+            using (var s = File.OpenRead(path)) read = s.Read(head, 0, 6);
+            string signature = Encoding.ASCII.GetString(head, 0, read);
+            if (signature != "GIF87a" && signature != "GIF89a") throw new Exception("GIF 파일이 아닙니다: " + Path.GetFileName(path));
         }
 
         /// <summary>
