@@ -34,7 +34,7 @@ namespace RenveVex
             // rather than throwing.
             SelectedIndex = Math.Max(0, Math.Min(Theme.All.Length - 1, n));
             Theme t = Theme.All[SelectedIndex];
-            owner.BackColor = t.Background; WindowAppearance.Frame(owner, t.Border, t.Caption, t.CaptionText); Paint(owner, t); Text = "스타일 · " + t.Name + " ▾";
+            owner.BackColor = t.Background; WindowAppearance.Frame(owner, t.Border, t.Caption, t.CaptionText); Recolour(owner, t); Text = "스타일 · " + t.Name + " ▾";
             // Only the theme entries are expected here, so the check mark is matched by name
             // against the current theme.
             menu.BackColor = t.Surface; menu.ForeColor = t.Text; foreach (ToolStripMenuItem item in menu.Items) item.Checked = item.Text == t.Name;
@@ -44,7 +44,7 @@ namespace RenveVex
             if (!testing) { try { Directory.CreateDirectory(Path.GetDirectoryName(path)); File.WriteAllText(path, SelectedIndex.ToString()); } catch { } }
             owner.Invalidate(true);
         }
-        static void Paint(Control parent, Theme t)
+        static void Recolour(Control parent, Theme t)
         {
             foreach (Control c in parent.Controls)
             {
@@ -56,7 +56,7 @@ namespace RenveVex
                 // Bold labels are treated as headings and get the accent colour.
                 c.ForeColor = c is Label && c.Font.Bold ? t.Accent : t.Text;
                 if (c is Button b) b.FlatAppearance.BorderColor = t.Border;
-                Paint(c, t);
+                Recolour(c, t);
             }
         }
         protected override void Dispose(bool disposing) { if (disposing) menu.Dispose(); base.Dispose(disposing); }
