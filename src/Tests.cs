@@ -1,10 +1,10 @@
 using System;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Collections.Generic;
 using System.Threading;
 using System.Windows.Forms;
-using SDrawing = System.Drawing;
 
 namespace RenveVex
 {
@@ -38,19 +38,19 @@ namespace RenveVex
                 Engine.Run("ffmpeg", "-v error -y -f lavfi -i testsrc2=size=320x180:rate=50 -t 1.2 -c:v mpeg4 " + Engine.Q(vid), c, false);
                 string webp = Path.Combine(dir, "webp", "움직임.webp");
                 Check(WebpCodec.Inspect(webp).Animated && !WebpCodec.Inspect(Path.Combine(dir, "webp", "투명 사진.webp")).Animated, "WebP animation flag");
-                string out2 = Path.Combine(dir, "webp-out"); Directory.CreateDirectory(out2);
-                Result wg = Engine.Video(webp, 0, 0, 160, 50, out2, c, s => { }, 9000000L);
+                string webpOut = Path.Combine(dir, "webp-out"); Directory.CreateDirectory(webpOut);
+                Result wg = Engine.Video(webp, 0, 0, 160, 50, webpOut, c, s => { }, 9000000L);
                 // Start and length of zero mean the whole clip, so the GIF must last the full 1.2
                 // seconds.
                 Check(Math.Abs(Engine.Duration(wg.Path, c) - 1.2) < .05, "animated WebP full timing");
                 Check(new FileInfo(wg.Path).Length < 9000000L, "WebP GIF 9MB cap");
-                using (SDrawing.Image im = SDrawing.Image.FromFile(wg.Path))
+                using (Image im = Image.FromFile(wg.Path))
                 {
-                    Check(im.GetFrameCount(SDrawing.Imaging.FrameDimension.Time) > 2, "WebP animation frames");
+                    Check(im.GetFrameCount(FrameDimension.Time) > 2, "WebP animation frames");
                     // Reads the last frame to show the end of the animation was kept, not only the
                     // first frames.
-                    im.SelectActiveFrame(SDrawing.Imaging.FrameDimension.Time, im.GetFrameCount(SDrawing.Imaging.FrameDimension.Time) - 1);
-                    using (SDrawing.Bitmap bm = new SDrawing.Bitmap(im))
+                    im.SelectActiveFrame(FrameDimension.Time, im.GetFrameCount(FrameDimension.Time) - 1);
+                    using (Bitmap bm = new Bitmap(im))
                         Check(bm.GetPixel(30, 30).B > 230, "WebP last blue frame");
                 }
                 string wp = Path.Combine(dir, "webp-photo"); Directory.CreateDirectory(wp);
@@ -71,24 +71,24 @@ namespace RenveVex
                 // tolerance is wider than at 50 fps.
                 Result f40 = Engine.Video(vid, 0, .8, 320, 40, v40, c, s => { }, 9000000L);
                 Check(Math.Abs(Engine.Duration(f40.Path, c) - .8) < .11, "40fps timing");
-                List<Photo> arr = new List<Photo>();
+                List<Photo> photos = new List<Photo>();
                 for (int i = 0; i < 3; i++)
                 {
                     string ip = Path.Combine(dir, "사진 " + i + ".png");
                     // The middle photo is half as wide, so the output staying 320x180 shows photos
                     // are fitted into a fixed frame.
                     using (Bitmap b = new Bitmap(i == 1 ? 160 : 320, 180))
-                    using (SDrawing.Graphics gg = SDrawing.Graphics.FromImage(b)) { gg.Clear(new[]{Color.Red,Color.Lime,Color.Blue}[i]); b.Save(ip, SDrawing.Imaging.ImageFormat.Png); }
-                    arr.Add(new Photo { Path = ip, Seconds = .5M + i * .1M });
+                    using (Graphics gg = Graphics.FromImage(b)) { gg.Clear(new[]{Color.Red,Color.Lime,Color.Blue}[i]); b.Save(ip, ImageFormat.Png); }
+                    photos.Add(new Photo { Path = ip, Seconds = .5M + i * .1M });
                 }
                 string photo = Path.Combine(dir, "photos"); Directory.CreateDirectory(photo);
-                Result pg = Engine.Photos(arr, 320, 50, photo, c, s => { }, null);
+                Result pg = Engine.Photos(photos, 320, 50, photo, c, s => { }, null);
                 Check(new FileInfo(pg.Path).Length < 9000000L, "photo size cap");
                 // Photo times are 0.5, 0.6 and 0.7 seconds, so the GIF must last 1.8 seconds.
                 Check(Math.Abs(Engine.Duration(pg.Path, c) - 1.8) < .12, "per photo timing");
-                using (SDrawing.Image im = SDrawing.Image.FromFile(pg.Path))
+                using (Image im = Image.FromFile(pg.Path))
                 {
-                    Check(im.GetFrameCount(SDrawing.Imaging.FrameDimension.Time) >= 3, "animated photo frames");
+                    Check(im.GetFrameCount(FrameDimension.Time) >= 3, "animated photo frames");
                     Check(im.Width == 320 && im.Height == 180, "aspect fit");
                 }
                 string save = Path.Combine(dir, "saved.gif"); Engine.Save(pg.Path, save);
@@ -112,8 +112,8 @@ namespace RenveVex
                 CancellationTokenSource ts = new CancellationTokenSource(); ts.Cancel(); rejected = false; try { Engine.Duration(vid, ts.Token); } catch (OperationCanceledException) { rejected = true; } Check(rejected, "cancellation respected"); ts.Dispose();
                 using (Bitmap from = new Bitmap(160, 100)) using (Bitmap to = new Bitmap(160, 100))
                 {
-                    using (SDrawing.Graphics g2 = SDrawing.Graphics.FromImage(from)) g2.Clear(Color.Red);
-                    using (SDrawing.Graphics g2 = SDrawing.Graphics.FromImage(to)) g2.Clear(Color.Blue);
+                    using (Graphics g2 = Graphics.FromImage(from)) g2.Clear(Color.Red);
+                    using (Graphics g2 = Graphics.FromImage(to)) g2.Clear(Color.Blue);
                     for (int e = 1; e <= 7; e++)
                     {
                         using (Bitmap a0 = Transitions.Render(from, to, e, 0), am = Transitions.Render(from, to, e, .5), a1 = Transitions.Render(from, to, e, 1))
@@ -130,11 +130,11 @@ namespace RenveVex
                 }
                 // The preview dialog plays between two fitted photos and owns them: closing it
                 // disposes both, so their Width can no longer be read.
-                Bitmap pa = Engine.FitPhoto(arr[0].Path, 160, 0), pb = Engine.FitPhoto(arr[1].Path, 160, pa.Height);
+                Bitmap pa = Engine.FitPhoto(photos[0].Path, 160, 0), pb = Engine.FitPhoto(photos[1].Path, 160, pa.Height);
                 using (TransitionPreview tp = new TransitionPreview(pa, pb, new TransitionOptions { Effect = 8, Seconds = .4, Loop = true })) { tp.Show(); Thread.Sleep(1200); Application.DoEvents(); }
                 rejected = false; try { int gone = pb.Width; } catch (ArgumentException) { rejected = true; }
                 Check(rejected, "effect preview owns its photos");
-                List<Photo> effects = new List<Photo> { new Photo { Path = arr[0].Path, Seconds = .2M }, new Photo { Path = arr[1].Path, Seconds = .3M } };
+                List<Photo> effects = new List<Photo> { new Photo { Path = photos[0].Path, Seconds = .2M }, new Photo { Path = photos[1].Path, Seconds = .3M } };
                 // Effect 8 is also run here, though the pixel checks only cover 1 to 7.
                 for (int e = 1; e <= 8; e++)
                 {
@@ -144,8 +144,8 @@ namespace RenveVex
                     // seconds.
                     Check(Math.Abs(Engine.Duration(sl.Path, c) - 1.3) < .08, "effect GIF duration " + e);
                     Engine.Validate(sl.Path, 9000000L);
-                    using (SDrawing.Image im = SDrawing.Image.FromFile(sl.Path))
-                        Check(im.GetFrameCount(SDrawing.Imaging.FrameDimension.Time) > 10, "effect GIF has intermediate frames " + e);
+                    using (Image im = Image.FromFile(sl.Path))
+                        Check(im.GetFrameCount(FrameDimension.Time) > 10, "effect GIF has intermediate frames " + e);
                 }
                 string noLoop = Path.Combine(dir, "effect-no-loop"); Directory.CreateDirectory(noLoop);
                 Result nl = Engine.Photos(effects, 160, 20, noLoop, c, s => { }, new TransitionOptions { Effect = 7, Seconds = .4, Loop = false });

@@ -1,4 +1,4 @@
-using SDrawing = System.Drawing;
+using System.Drawing;
 
 namespace RenveVex
 {
@@ -9,31 +9,31 @@ namespace RenveVex
     internal sealed class Theme
     {
         public readonly string Name;
-        public readonly SDrawing.Color Accent, Background, Surface, Text, Border;
+        public readonly Color Accent, Background, Surface, Text, Border;
         private Theme(string name, string accent, string background, string surface, string text, string border)
         {
-            Name = name; Accent = SDrawing.ColorTranslator.FromHtml(accent); Background = SDrawing.ColorTranslator.FromHtml(background);
-            Surface = SDrawing.ColorTranslator.FromHtml(surface); Text = SDrawing.ColorTranslator.FromHtml(text); Border = SDrawing.ColorTranslator.FromHtml(border);
+            Name = name; Accent = ColorTranslator.FromHtml(accent); Background = ColorTranslator.FromHtml(background);
+            Surface = ColorTranslator.FromHtml(surface); Text = ColorTranslator.FromHtml(text); Border = ColorTranslator.FromHtml(border);
         }
         /// <summary>
         /// Caption colour is chosen by matching the style name, so renaming an entry in All changes
         /// its caption back to white.
         /// </summary>
-        public SDrawing.Color Caption
+        public Color Caption
         {
             get
             {
-                if (Name == "테크") return SDrawing.ColorTranslator.FromHtml("#143D79");
+                if (Name == "테크") return ColorTranslator.FromHtml("#143D79");
                 if (Name == "귀여운") return Accent;
-                if (Name == "오피스") return SDrawing.ColorTranslator.FromHtml("#E5E7EB");
-                if (Name == "베이직") return SDrawing.ColorTranslator.FromHtml("#F3EEDf");
-                return SDrawing.Color.White;
+                if (Name == "오피스") return ColorTranslator.FromHtml("#E5E7EB");
+                if (Name == "베이직") return ColorTranslator.FromHtml("#F3EEDf");
+                return Color.White;
             }
         }
         /// <summary>
         /// The two styles with dark captions use white text; the others reuse the body text colour.
         /// </summary>
-        public SDrawing.Color CaptionText { get { return Name == "테크" || Name == "귀여운" ? SDrawing.Color.White : Text; } }
+        public Color CaptionText { get { return Name == "테크" || Name == "귀여운" ? Color.White : Text; } }
         public override string ToString() { return Name; }
         /// <summary>
         /// Order matters: the window selects styles by index and the test walks this array in
